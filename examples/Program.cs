@@ -53,10 +53,6 @@ namespace Editor.Example
             listBoxAllFiles.SelectedIndexChanged += (sender, e) => ShowFile();
             btnBackup.Click += (sender, e) =>
             {
-                if (listBoxAllFiles.SelectedItem == null)
-                {
-                    return;
-                }
                 try
                 {
                     Common.BackupMdlFile(txtFolder, listBoxAllFiles);

@@ -124,8 +124,11 @@ namespace TransportFeverEditor
                 MessageBox.Show("请确认载具文件夹已被正确选择", "警告", MessageBoxButtons.OK);
                 return;
             }
-            // A list selection is required; with nothing selected SelectedItem is null and this
-            // throws.
+            if (listBoxAllFiles.SelectedItem == null)
+            {
+                MessageBox.Show("请选择要备份的载具文件", "警告", MessageBoxButtons.OK);
+                return;
+            }
             string sourcePath = listBoxAllFiles.SelectedItem.ToString();
             string filename = Path.GetFileName(sourcePath);
             FileInfo fileToCopy = new FileInfo(sourcePath);

@@ -130,6 +130,8 @@ namespace Editor.Tests
             string name = "missing" + Guid.NewGuid().ToString("N");
             List<string> captions = CloseBoxes(() => Assert.Throws<FileNotFoundException>(() => Common.BackupMdlFile(new TextBox { Text = name }, listBox)));
             Assert.Single(captions);
+            listBox.SelectedIndex = -1;
+            Assert.Equal(new[] { "警告" }, CloseBoxes(() => Common.BackupMdlFile(new TextBox { Text = name }, listBox)));
             Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "!backup", name));
         }
 
