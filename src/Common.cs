@@ -165,7 +165,7 @@ namespace TransportFeverEditor
         {
             rtbFirstMatchResult.Clear();
             //匹配以 transportVehicle开头，以 loadSpeed结尾的文本段
-            string strRegEx1 = @"transportVehicle = \{(.|\r|\n|\r\n)*loadSpeed = \d+";
+            string strRegEx1 = @"transportVehicle = \{(.|\n)*loadSpeed = \d+";
             Regex regex = new Regex(strRegEx1);
             string matchedFirstStr = regex.Match(rtbFile.Text, 0).Value;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using TransportFeverEditor;
 using Xunit;
@@ -162,6 +163,11 @@ namespace Editor.Tests
             Assert.Equal("", result.Text);
             Assert.Equal("无数据", capacity.Text);
             Assert.True(capacity.ReadOnly);
+
+            string crlfWithoutLoadSpeed = "transportVehicle = {\r\n" + string.Concat(Enumerable.Repeat("    { type = \"COAL\", capacity = 20 },\r\n", 20)) + "    loadSpeed=5,\r\n},\r\n";
+            Task task = Task.Run(() => Common.MatchTypeCapacity(new RichTextBox { Text = crlfWithoutLoadSpeed }, result, capacity));
+            Assert.True(task.Wait(10000));
+            Assert.Equal("无数据", capacity.Text);
         }
 
         [Fact]
