@@ -294,12 +294,12 @@ namespace TransportFeverEditor
         /// <summary>
         /// 显示选定mdl文件的编辑参数，正则匹配
         /// </summary>
-        /// <param name="setttings"></param>
+        /// <param name="settings"></param>
         /// <param name="regStrs"></param>
         /// <param name="tbs"></param>
         /// <param name="intSublengths"></param>
         /// <param name="textBoxName"></param>
-        public static void VieParams(string setttings, string[] regStrs, TextBox[] tbs, int[] intSublengths, TextBox textBoxName)
+        public static void VieParams(string settings, string[] regStrs, TextBox[] tbs, int[] intSublengths, TextBox textBoxName)
         {
             // regStrs, tbs and intSublengths are read by the same index, so tbs and intSublengths
             // must be at least as long as regStrs.
@@ -311,7 +311,7 @@ namespace TransportFeverEditor
                     rgx = new Regex(regStrs[i]);
                     // A pattern that matches the empty string is treated as no data here, since
                     // the match length is below one.
-                    if (rgx.Match(setttings).Length < 1)
+                    if (rgx.Match(settings).Length < 1)
                     {
                         tbs[i].Text = "无数据";
                         tbs[i].ReadOnly = true;
@@ -324,12 +324,12 @@ namespace TransportFeverEditor
                             // For the name box the last character is dropped as well, which
                             // assumes the pattern ends in a closing quote; the name stays
                             // read-only after being shown.
-                            tbs[i].Text = rgx.Match(setttings).Value.Substring(intSublengths[i], rgx.Match(setttings).Value.Length - intSublengths[i] - 1);
+                            tbs[i].Text = rgx.Match(settings).Value.Substring(intSublengths[i], rgx.Match(settings).Value.Length - intSublengths[i] - 1);
                             tbs[i].ReadOnly = true;
                         }
                         else
                         {
-                            tbs[i].Text = rgx.Match(setttings).Value.Substring(intSublengths[i], rgx.Match(setttings).Value.Length - intSublengths[i]);
+                            tbs[i].Text = rgx.Match(settings).Value.Substring(intSublengths[i], rgx.Match(settings).Value.Length - intSublengths[i]);
                         }
                     }
                 }
