@@ -21,14 +21,14 @@ namespace TransportFeverEditor
             string path = System.Windows.Forms.Application.ExecutablePath;
             // The configuration is reopened on every call, so a value saved by UpdateConfig is
             // seen on the next read.
-            System.Configuration.Configuration cfa = System.Configuration.ConfigurationManager.OpenExeConfiguration(path);
+            System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(path);
 
             //取得文件夹路径
-            foreach (string key in cfa.AppSettings.Settings.AllKeys)
+            foreach (string key in config.AppSettings.Settings.AllKeys)
             {
                 if (key == keyName)
                 {
-                    return cfa.AppSettings.Settings[keyName].Value;
+                    return config.AppSettings.Settings[keyName].Value;
                 }
             }
             // A missing key gives null rather than an empty string, so callers must test for null.
@@ -43,11 +43,11 @@ namespace TransportFeverEditor
         public static void UpdateConfig(string keyName, string keyValue)
         {
             string path = System.Windows.Forms.Application.ExecutablePath;
-            System.Configuration.Configuration cf = System.Configuration.ConfigurationManager.OpenExeConfiguration(path);
+            System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(path);
 
             //判断是否存在keyName
             bool existKey = false;
-            foreach (string key in cf.AppSettings.Settings.AllKeys)
+            foreach (string key in config.AppSettings.Settings.AllKeys)
             {
                 if (key == keyName)
                 {
@@ -59,13 +59,13 @@ namespace TransportFeverEditor
             // entry.
             if (existKey)
             {
-                cf.AppSettings.Settings.Remove(keyName);
+                config.AppSettings.Settings.Remove(keyName);
             }
             //修改后特别注意要保存
-            cf.AppSettings.Settings.Add(keyName, keyValue);
+            config.AppSettings.Settings.Add(keyName, keyValue);
             // Modified mode writes only changed settings; RefreshSection then makes later reads in
             // this process see the new value instead of the cached one.
-            cf.Save(System.Configuration.ConfigurationSaveMode.Modified);
+            config.Save(System.Configuration.ConfigurationSaveMode.Modified);
             System.Configuration.ConfigurationManager.RefreshSection("appSettings");
         }
 
