@@ -305,7 +305,7 @@ namespace TransportFeverEditor
             // must be at least as long as regStrs.
             if (regStrs.Length != 0)
             {
-                Regex rgx = new Regex("");
+                Regex rgx;
                 for (int i = 0; i < regStrs.Length; i++)
                 {
                     rgx = new Regex(regStrs[i]);
